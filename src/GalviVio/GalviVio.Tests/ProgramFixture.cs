@@ -1,0 +1,71 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace GalviVio.Tests
+{
+    /// <summary>
+    /// 像 README 那样用 start.sh 启动整个程序，测试结束时停止它
+    /// </summary>
+    public class ProgramFixture : IDisposable
+    {
+        public const string Address = "http://127.0.0.1:8080";
+        public readonly string Root;
+        readonly Process start;
+
+        public ProgramFixture()
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "start.sh")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            Root = dir;
+            start = Process.Start(new ProcessStartInfo("bash", "start.sh") { WorkingDirectory = Root });
+            using (var client = new HttpClient())
+            {
+                for (DateTime until = DateTime.Now.AddMinutes(5); ; Thread.Sleep(1000))
+                {
+                    try
+                    {
+                        if (client.GetAsync(Address + "/Home/WeiXinInterface").Result.IsSuccessStatusCode)
+                        {
+                            break;
+                        }
+                    }
+                    catch (AggregateException) when (DateTime.Now < until && !start.HasExited)
+                    {
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 像微信服务器那样向 /Home/WeiXinInterface 推送消息
+        /// </summary>
+        public static string Post(string openid, string type, string body)
+        {
+            string xml = "<xml><ToUserName><![CDATA[gh_galvivio]]></ToUserName><FromUserName><![CDATA[" + openid + "]]></FromUserName>"
+                + "<CreateTime>1700000000</CreateTime><MsgType><![CDATA[" + type + "]]></MsgType>" + body + "</xml>";
+            using (var client = new HttpClient())
+            {
+                return client.PostAsync(Address + "/Home/WeiXinInterface", new StringContent(xml, Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        public void Dispose()
+        {
+            start.Kill(true);
+            start.WaitForExit();
+        }
+    }
+
+    [CollectionDefinition("program")]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture>
+    {
+    }
+}

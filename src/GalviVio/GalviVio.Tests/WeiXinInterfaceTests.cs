@@ -1,0 +1,30 @@
+using System.Net.Http;
+using Xunit;
+
+namespace GalviVio.Tests
+{
+    [Collection("program")]
+    public class WeiXinInterfaceTests
+    {
+        [Fact]
+        public void VerificationEchoesEchoStrOnlyWithAllFourParameters()
+        {
+            using (var client = new HttpClient())
+            {
+                string url = ProgramFixture.Address + "/Home/WeiXinInterface?echoStr=abc123&signature=s&timestamp=1&nonce=n";
+                Assert.Equal("abc123", client.GetStringAsync(url).Result);
+                Assert.Equal("", client.GetStringAsync(url.Replace("&nonce=n", "")).Result);
+            }
+        }
+
+        [Fact]
+        public void SubscribeIsAnsweredWithTheWelcomeText()
+        {
+            string reply = ProgramFixture.Post("oSubscriber", "event", "<Event><![CDATA[subscribe]]></Event>");
+            Assert.Contains("<ToUserName><![CDATA[oSubscriber]]></ToUserName>", reply);
+            Assert.Contains("<FromUserName><![CDATA[gh_galvivio]]></FromUserName>", reply);
+            Assert.Contains("欢迎关注星河实验室预约", reply);
+            Assert.Contains("发【取消+实验室id】取消预约的实验室", reply);
+        }
+    }
+}

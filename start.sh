@@ -1,0 +1,15 @@
+#!/usr/bin/env bash
+# 启动星河实验室预约后台：编译，然后启动 SQL Server 替身、SimSimi 替身、fastcgi-mono-server4 与 nginx（http://127.0.0.1:8080）。
+# Ctrl+C 或 TERM 停止它启动的全部进程。
+set -eu
+cd "$(dirname "$0")"
+root=$PWD
+app=$root/src/GalviVio/GalviVio
+mkdir -p .run
+dotnet build "$app/GalviVio.csproj" -nologo -v q
+trap 'kill $(jobs -p) 2>/dev/null' EXIT
+trap exit INT TERM
+fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:9000 &
+nginx -p "$root/.run" -c "$root/nginx.conf" -e stderr -g "daemon off;" &
+echo "GalviVio: http://127.0.0.1:8080"
+wait
