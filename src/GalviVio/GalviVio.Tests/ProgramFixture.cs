@@ -14,7 +14,7 @@ namespace GalviVio.Tests
     public class ProgramFixture : IDisposable
     {
         public const string Address = "http://127.0.0.1:8080";
-        public readonly string Root;
+        public static readonly string Database = Path.Combine(Path.GetTempPath(), "galvivio-tests.db");
         readonly Process start;
 
         public ProgramFixture()
@@ -24,8 +24,10 @@ namespace GalviVio.Tests
             {
                 dir = Path.GetDirectoryName(dir);
             }
-            Root = dir;
-            start = Process.Start(new ProcessStartInfo("bash", "start.sh") { WorkingDirectory = Root });
+            File.Delete(Database);
+            ProcessStartInfo info = new ProcessStartInfo("bash", "start.sh") { WorkingDirectory = dir };
+            info.Environment["GALVIVIO_DB"] = Database;
+            start = Process.Start(info);
             using (var client = new HttpClient())
             {
                 for (DateTime until = DateTime.Now.AddMinutes(5); ; Thread.Sleep(1000))
@@ -55,6 +57,28 @@ namespace GalviVio.Tests
             {
                 return client.PostAsync(Address + "/Home/WeiXinInterface", new StringContent(xml, Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
             }
+        }
+
+        /// <summary>
+        /// 像 README 那样用 sqlite3 命令行往 SQL Server 替身的数据库里放数据，返回查询结果
+        /// </summary>
+        public static string Sql(string sql)
+        {
+            using (Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", new[] { Database, sql }) { RedirectStandardOutput = true }))
+            {
+                string output = sqlite.StandardOutput.ReadToEnd();
+                sqlite.WaitForExit();
+                Assert.Equal(0, sqlite.ExitCode);
+                return output.Trim();
+            }
+        }
+
+        /// <summary>
+        /// 文本消息的回复内容
+        /// </summary>
+        public static string Text(string openid, string content)
+        {
+            return Post(openid, "text", "<Content><![CDATA[" + content + "]]></Content>");
         }
 
         public void Dispose()
