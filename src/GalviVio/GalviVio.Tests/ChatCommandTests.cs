@@ -65,6 +65,13 @@ namespace GalviVio.Tests
         }
 
         [Fact]
+        public void OtherTextGetsSimSimisAnswer()
+        {
+            Bind("oChat");
+            Assert.Contains("<Content><![CDATA[你说的是：今天有空吗]]></Content>", Text("oChat", "今天有空吗"));
+        }
+
+        [Fact]
         public void UnsubscribeDeletesTheBinding()
         {
             Bind("oLeaving");

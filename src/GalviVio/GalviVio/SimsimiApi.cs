@@ -8,12 +8,14 @@ namespace GalviVio
 {
     public class SimsimiApi
     {
+        public static string Address = "http://sandbox.api.simsimi.com";//SimSimi 接口地址
+
         public static SimSimiJson GetResult(string text)
         {
             try
             {
                 string responseFromServer = "";
-                WebRequest request = WebRequest.Create("http://sandbox.api.simsimi.com/request.p?key=<SIMSIMI_API_KEY>&lc=ch&ft=1.0&text=" + Uri.EscapeDataString(text ?? ""));
+                WebRequest request = WebRequest.Create(Address + "/request.p?key=<SIMSIMI_API_KEY>&lc=ch&ft=1.0&text=" + Uri.EscapeDataString(text ?? ""));
                 WebResponse response = request.GetResponse();
                 System.IO.Stream ReceiveStream = response.GetResponseStream();
                 Encoding encode = System.Text.Encoding.GetEncoding("UTF-8");
