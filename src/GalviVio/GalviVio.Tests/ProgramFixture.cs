@@ -32,6 +32,7 @@ namespace GalviVio.Tests
             {
                 for (DateTime until = DateTime.Now.AddMinutes(5); ; Thread.Sleep(1000))
                 {
+                    Assert.True(DateTime.Now < until && !start.HasExited, "start.sh 没有启动程序");
                     try
                     {
                         if (client.GetAsync(Address + "/Home/WeiXinInterface").Result.IsSuccessStatusCode)
@@ -39,7 +40,7 @@ namespace GalviVio.Tests
                             break;
                         }
                     }
-                    catch (AggregateException) when (DateTime.Now < until && !start.HasExited)
+                    catch (AggregateException)
                     {
                     }
                 }
@@ -74,7 +75,7 @@ namespace GalviVio.Tests
         }
 
         /// <summary>
-        /// 文本消息的回复内容
+        /// 像微信服务器那样推送文本消息，返回回复
         /// </summary>
         public static string Text(string openid, string content)
         {
