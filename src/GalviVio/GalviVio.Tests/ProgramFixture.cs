@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -15,6 +16,8 @@ namespace GalviVio.Tests
     {
         public const string Address = "http://127.0.0.1:8080";
         public static readonly string Database = Path.Combine(Path.GetTempPath(), "galvivio-tests.db");
+        //微信服务器在查询串里带上的签名：Web.config 的 WeiXinToken（galvivio）与 timestamp、nonce 按字典序拼接后的 SHA1
+        public static readonly string Signed = "signature=" + Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes("1700000000" + "galvivio" + "nonce"))).ToLower() + "&timestamp=1700000000&nonce=nonce";
         readonly Process start;
 
         public ProgramFixture()
@@ -50,13 +53,13 @@ namespace GalviVio.Tests
         /// <summary>
         /// 像微信服务器那样向 /Home/WeiXinInterface 推送消息
         /// </summary>
-        public static string Post(string openid, string type, string body)
+        public static string Post(string openid, string type, string body, string query = null)
         {
             string xml = "<xml><ToUserName><![CDATA[gh_galvivio]]></ToUserName><FromUserName><![CDATA[" + openid + "]]></FromUserName>"
                 + "<CreateTime>1700000000</CreateTime><MsgType><![CDATA[" + type + "]]></MsgType>" + body + "</xml>";
             using (var client = new HttpClient())
             {
-                return client.PostAsync(Address + "/Home/WeiXinInterface", new StringContent(xml, Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
+                return client.PostAsync(Address + "/Home/WeiXinInterface?" + (query ?? Signed), new StringContent(xml, Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
             }
         }
 

@@ -7,13 +7,14 @@ namespace GalviVio.Tests
     public class WeiXinInterfaceTests
     {
         [Fact]
-        public void VerificationEchoesEchoStrOnlyWithAllFourParameters()
+        public void VerificationEchoesEchoStrOnlyWhenSigned()
         {
             using (var client = new HttpClient())
             {
-                string url = ProgramFixture.Address + "/Home/WeiXinInterface?echoStr=abc123&signature=s&timestamp=1&nonce=n";
+                string url = ProgramFixture.Address + "/Home/WeiXinInterface?echoStr=abc123&" + ProgramFixture.Signed;
                 Assert.Equal("abc123", client.GetStringAsync(url).Result);
-                Assert.Equal("", client.GetStringAsync(url.Replace("&nonce=n", "")).Result);
+                Assert.Equal("", client.GetStringAsync(url.Replace("&nonce=nonce", "")).Result);
+                Assert.Equal("", client.GetStringAsync(url.Replace("timestamp=1700000000", "timestamp=1700000001")).Result);
             }
         }
 
@@ -25,6 +26,7 @@ namespace GalviVio.Tests
             Assert.Contains("<FromUserName><![CDATA[gh_galvivio]]></FromUserName>", reply);
             Assert.Contains("欢迎关注星河实验室预约", reply);
             Assert.Contains("发【取消+实验室id】取消预约的实验室", reply);
+            Assert.Equal("", ProgramFixture.Post("oSubscriber", "event", "<Event><![CDATA[subscribe]]></Event>", "signature=forged&timestamp=1700000000&nonce=nonce"));
         }
     }
 }

@@ -7,6 +7,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Text;
+using System.Configuration;
+using System.Security.Cryptography;
 
 namespace GalviVio.Controllers
 {
@@ -82,7 +84,8 @@ namespace GalviVio.Controllers
             if (!string.IsNullOrEmpty(echoStr)
                 && !string.IsNullOrEmpty(signature)
                 && !string.IsNullOrEmpty(timestamp)
-                && !string.IsNullOrEmpty(nonce))
+                && !string.IsNullOrEmpty(nonce)
+                && CheckSignature(signature, timestamp, nonce))
             {
                 return echoStr;
             }
@@ -90,8 +93,8 @@ namespace GalviVio.Controllers
             {
 
                 string postStr = string.Empty;
-                //Post请求
-                if (HttpContext.Request.HttpMethod.ToUpper() == "POST")
+                //Post请求，微信服务器同样在查询串里带上签名
+                if (HttpContext.Request.HttpMethod.ToUpper() == "POST" && CheckSignature(signature, timestamp, nonce))
                 {
                     using (Stream postStream = HttpContext.Request.InputStream)
                     {
@@ -109,6 +112,18 @@ namespace GalviVio.Controllers
                 }
             }
 
+        }
+
+        //微信的签名：Web.config 中的 WeiXinToken 与 timestamp、nonce 按字典序排序拼接后取 SHA1
+        private static bool CheckSignature(string signature, string timestamp, string nonce)
+        {
+            string[] arr = { ConfigurationManager.AppSettings["WeiXinToken"], timestamp, nonce };
+            Array.Sort(arr, StringComparer.Ordinal);
+            using (SHA1 sha1 = SHA1.Create())
+            {
+                string hash = BitConverter.ToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(string.Concat(arr)))).Replace("-", "");
+                return hash.Equals(signature, StringComparison.OrdinalIgnoreCase);
+            }
         }
 
     }
