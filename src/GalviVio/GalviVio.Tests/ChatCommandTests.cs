@@ -58,6 +58,7 @@ namespace GalviVio.Tests
             Bind("oCancel");
             Sql("insert into hdulab(id,name,[status],ownerid) values('c1','生物实验室','1','oCancel'),('c2','化学实验室','1','oCancel'),('c3','物理实验室','1','oSomeone');");
             Assert.Contains("id不存在，取消失败", Text("oCancel", "取消+c9"));
+            Assert.Contains("id不存在，取消失败", Text("oCancel", "取消+c3"));
             Assert.Contains("取消预约成功", Text("oCancel", "取消+c1"));
             Assert.Equal("0", Sql("select [status] from hdulab where id='c1'"));
             Assert.Contains("取消预约成功", Text("oCancel", "取消"));

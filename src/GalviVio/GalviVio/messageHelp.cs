@@ -147,7 +147,7 @@ namespace GalviVio
                          }
                          if (!string.IsNullOrEmpty(id))//存在id
                          {
-                             int i = DBHelper.ExecuteNonQuery("update hdulab set [status]='0',ownerid='' where id=@id", new SqlParameter("@id", id));
+                             int i = DBHelper.ExecuteNonQuery("update hdulab set [status]='0',ownerid='' where id=@id and ownerid=@ownerid", new SqlParameter("@id", id), new SqlParameter("@ownerid", fusername.InnerText));
                              if (i > 0)
                              {
                                  restr = string.Format(ReplyType.Message_Text, fusername.InnerText,tusername.InnerText, DateTime.Now.Ticks, "取消预约成功");
