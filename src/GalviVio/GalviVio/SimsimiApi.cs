@@ -16,16 +16,20 @@ namespace GalviVio
             {
                 string responseFromServer = "";
                 WebRequest request = WebRequest.Create(Address + "/request.p?key=<SIMSIMI_API_KEY>&lc=ch&ft=1.0&text=" + Uri.EscapeDataString(text ?? ""));
-                WebResponse response = request.GetResponse();
-                System.IO.Stream ReceiveStream = response.GetResponseStream();
-                Encoding encode = System.Text.Encoding.GetEncoding("UTF-8");
-                System.IO.StreamReader streamReader = new System.IO.StreamReader(ReceiveStream, encode);
-                char[] read = new char[256];
-                int count = streamReader.Read(read, 0, 256);
-                while (count > 0)
+                using (WebResponse response = request.GetResponse())
+                using (System.IO.Stream ReceiveStream = response.GetResponseStream())
                 {
-                    responseFromServer += new string(read, 0, count);
-                    count = streamReader.Read(read, 0, 256);
+                    Encoding encode = System.Text.Encoding.GetEncoding("UTF-8");
+                    using (System.IO.StreamReader streamReader = new System.IO.StreamReader(ReceiveStream, encode))
+                    {
+                        char[] read = new char[256];
+                        int count = streamReader.Read(read, 0, 256);
+                        while (count > 0)
+                        {
+                            responseFromServer += new string(read, 0, count);
+                            count = streamReader.Read(read, 0, 256);
+                        }
+                    }
                 }
                 SimSimiJson sim = JsonConvert.DeserializeObject<SimSimiJson>(responseFromServer);
                 return sim;
