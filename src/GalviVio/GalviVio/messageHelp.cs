@@ -99,9 +99,9 @@ namespace GalviVio
                          else
                          {
                              StringBuilder builder = new StringBuilder();
-                             foreach (DataRow row2 in dt1.Rows)
+                             foreach (DataRow row in dt1.Rows)
                              {
-                                 builder.Append(row2["id"].ToString() + "\t" + row2["name"].ToString() + "\t" + row2["cname"].ToString() + "\t" + row2["num"].ToString() + "\r\n");
+                                 builder.Append(row["id"].ToString() + "\t" + row["name"].ToString() + "\t" + row["cname"].ToString() + "\t" + row["num"].ToString() + "\r\n");
                              }
                              restr = string.Format(ReplyType.Message_Text, fusername.InnerText, tusername.InnerText, DateTime.Now.Ticks, builder.ToString());
                          }
@@ -118,12 +118,12 @@ namespace GalviVio
                              string id = strs[1];
                              string cname = strs[2];
                              string num = strs[3];
-                             object o1 = DBHelper.ExecuteScalar("select [status] from hdulab where id=@id", new SqlParameter("@id", id));
-                             if (o1 == null)
+                             object status = DBHelper.ExecuteScalar("select [status] from hdulab where id=@id", new SqlParameter("@id", id));
+                             if (status == null)
                              {
                                  restr = string.Format(ReplyType.Message_Text, fusername.InnerText, tusername.InnerText, DateTime.Now.Ticks, "id不存在，预约失败");
                              }
-                             else if (o1.ToString() == "0")
+                             else if (status.ToString() == "0")
                              {
                                  DBHelper.ExecuteNonQuery("update hdulab set [status]='1',cname=@cname,num=@num,ownerid=@ownerid where id=@id",
                                      new SqlParameter("@cname", cname),
@@ -132,7 +132,7 @@ namespace GalviVio
                                      new SqlParameter("@id", id));
                                  restr = string.Format(ReplyType.Message_Text, fusername.InnerText, tusername.InnerText, DateTime.Now.Ticks, "预约成功");
                              }
-                             else if (o1.ToString() == "1")
+                             else if (status.ToString() == "1")
                              {
                                  restr = string.Format(ReplyType.Message_Text, fusername.InnerText, tusername.InnerText, DateTime.Now.Ticks, "预约失败，该实验室已经被预约");
                              }
