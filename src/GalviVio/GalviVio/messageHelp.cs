@@ -61,7 +61,7 @@ namespace GalviVio
              return restr;
          }
 
-         public string TextHandle(System.Xml.XmlDocument xmldoc)
+         public string TextHandle(XmlDocument xmldoc)
          {
              string restr = "";
              XmlNode tusername = xmldoc.SelectSingleNode("/xml/ToUserName");//公众号
@@ -81,7 +81,7 @@ namespace GalviVio
                      if (xn_Content.InnerText.StartsWith("查询"))
                      {
                          DataTable dataTable = DBHelper.GetDataTableBySql("select id,name from hdulab where [status]='0'");
-                         System.Text.StringBuilder sb = new System.Text.StringBuilder();
+                         StringBuilder sb = new StringBuilder();
                          sb.Append("ID\t名称\r\n");
                          foreach (DataRow row in dataTable.Rows)
                          {
@@ -189,7 +189,7 @@ namespace GalviVio
          /// <param name="text"></param>     
          public void WriteLog(string text)
          {
-             StreamWriter file = new StreamWriter(@HttpContext.Current.Server.MapPath(".") + "\\log.txt", true);//路径
+             StreamWriter file = new StreamWriter(HttpContext.Current.Server.MapPath(".") + "\\log.txt", true);//路径
              file.WriteLine(text);
              file.Close();
          }
